@@ -99,7 +99,7 @@ public partial class App : Application
                 config, environmentManager, statusService, processLauncher, registerClient,
                 selfUpdater,
                 downloadAccess: downloadAccess,
-                ensureDownloadAuthenticationAsync: downloadLogin.EnsureAsync);
+                ensureLogin: downloadLogin.EnsureAsync);
             // The event is marshalled to the UI thread. Only an origin matching the current
             // BaseUrl, read when the event fires, reaches the view model.
             downloadAccess.AuthenticationRequired += (_, origin) => Dispatcher.BeginInvoke(() =>

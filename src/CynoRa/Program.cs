@@ -87,8 +87,8 @@ internal static class Program
             new Sha256FileVerifier(),
             new RangeHttpDownloader(http, config.BaseUrl),
             new LocalFileSync(),
-            maxParallel: 6,
-            isGameRunning: () => processLauncher.IsRunning);
+            maxConcurrency: 6,
+            gameRunning: () => processLauncher.IsRunning);
         // This path has no UI synchronization context, so Progress callbacks run on thread-pool
         // threads and lines may print out of order. A downloading report with 3 of 10 files done
         // prints as "[3/10] …"; every other report prints only its phase name.
@@ -106,7 +106,7 @@ internal static class Program
 
         try
         {
-            var result = await service.RunAsync(installRoot, progress);
+            var result = await service.RunAsync(installRoot, progress, CancellationToken.None);
             Console.WriteLine();
             Console.WriteLine($"version:    {result.Manifest.Version}");
             Console.WriteLine($"downloaded: {result.Downloaded}");

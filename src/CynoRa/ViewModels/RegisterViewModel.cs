@@ -7,6 +7,7 @@
  * account name is written to disk, and both passwords are cleared after success.
  */
 using System.IO;
+using System.Net.Http;
 using CynoRa.Core;
 using CynoRa.Core.Interfaces;
 using CynoRa.ViewModels.Common;
@@ -180,7 +181,7 @@ public sealed class RegisterViewModel : ViewModelBase
                 // TaskCanceledException, which derives from it.
                 using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(15));
                 // Only the account is trimmed. Both passwords are sent exactly as typed.
-                var result = await _registerService.RegisterAsync(Account.Trim(), Password, SuperPassword, ct: cts.Token);
+                var result = await _registerService.RegisterAsync(Account.Trim(), Password, SuperPassword, qq: null, ct: cts.Token);
 
                 IsSuccess = result.Success;
                 StatusMessage = result.Message;

@@ -6,6 +6,21 @@ namespace CynoRa.Core.Models;
 
 public sealed class EnvironmentProfile
 {
+    public const string DefaultId = "local";
+
+    /// <summary>
+    /// A fresh local preset with the launcher feed filled in the way ApplyProfile fills it.
+    /// </summary>
+    public static EnvironmentProfile LocalDev
+    {
+        get
+        {
+            var profile = CreateLocalDev();
+            profile.LauncherFeedUrl = profile.BaseUrl + "/launcher";
+            return profile;
+        }
+    }
+
     public string Id { get; set; } = "";
     public string DisplayName { get; set; } = "";
     public string BaseUrl { get; set; } = "";

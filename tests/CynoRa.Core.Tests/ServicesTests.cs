@@ -1,0 +1,109 @@
+/*
+ * The services the launcher builds at startup: server status against the stand-in game-server
+ * port, profile switching, launching a stand-in Game.exe, and the self-update warning.
+ */
+using System.Net;
+using CynoRa.Core;
+using CynoRa.Core.Interfaces;
+using CynoRa.Core.Models;
+using CynoRa.Core.Services;
+using LauncherServer;
+using Velopack;
+
+namespace CynoRa.Core.Tests;
+
+/// <summary>
+/// Shares a collection with the other tests that set LauncherConfig.CustomConfigPath, so they
+/// never run at the same time.
+/// </summary>
+[Collection(nameof(LauncherConfig))]
+public sealed class ServicesTests : IDisposable
+{
+    private readonly DirectoryInfo _work = Directory.CreateTempSubdirectory("cynora-services-");
+
+    public void Dispose() => _work.Delete(recursive: true);
+
+    [Fact]
+    public async Task StatusIsOnlineAgainstListenerOfflineWithoutAndMonitorRaisesChanges()
+    {
+        var listener = GameServerPort.Listen(0);
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        using var service = new ServerStatusService();
+        Assert.False(service.LastStatus.IsOnline);
+
+        var online = await service.CheckAsync("127.0.0.1", port, TimeSpan.FromSeconds(3), CancellationToken.None);
+        Assert.True(online.IsOnline);
+        Assert.True(online.LatencyMs >= 0);
+
+        var changed = new TaskCompletionSource<ServerStatusInfo>();
+        service.StatusChanged += (_, status) => changed.TrySetResult(status);
+        service.StartMonitoring("127.0.0.1", port, TimeSpan.FromSeconds(1));
+        var first = await changed.Task.WaitAsync(TimeSpan.FromSeconds(5));
+        Assert.True(first.IsOnline);
+        Assert.Same(first, service.LastStatus);
+        service.StopMonitoring();
+
+        listener.Stop();
+        var offline = await service.CheckAsync("127.0.0.1", port, TimeSpan.FromSeconds(3), CancellationToken.None);
+        Assert.False(offline.IsOnline);
+    }
+
+    [Fact]
+    public void SwitchProfileAppliesSavesAndRaisesEvent()
+    {
+        LauncherConfig.CustomConfigPath = Path.Combine(_work.FullName, "launcher.config.json");
+        try
+        {
+            var config = new LauncherConfig();
+            var manager = new EnvironmentManager(config);
+            EnvironmentProfile? raised = null;
+            manager.ActiveProfileChanged += (_, profile) => raised = profile;
+
+            manager.SwitchProfile("vps");
+
+            Assert.Equal("vps", manager.ActiveProfile.Id);
+            Assert.Same(manager.ActiveProfile, raised);
+            Assert.Equal((raised!.BaseUrl, raised.ServerHost), (config.BaseUrl, config.ServerHost));
+            var saved = LauncherConfig.Load(LauncherConfig.CustomConfigPath);
+            Assert.Equal(("vps", raised.ApiBaseUrl), (saved.ActiveProfileId, saved.ApiBaseUrl));
+        }
+        finally
+        {
+            LauncherConfig.CustomConfigPath = null;
+        }
+    }
+
+    [Fact]
+    public async Task GameRunsInBin64AndExitCodeIsReported()
+    {
+        var bin = Directory.CreateDirectory(Path.Combine(_work.FullName, "Bin64"));
+        var exe = Path.Combine(bin.FullName, "Game.exe");
+        File.WriteAllText(exe, "#!/bin/sh\npwd > cwd.txt\nsleep 0.5\nexit 3\n");
+        File.SetUnixFileMode(exe, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        var launcher = new GameProcessLauncher(() => _work.FullName);
+        var exited = new TaskCompletionSource<GameProcessExitedEventArgs>();
+        launcher.GameExited += (_, e) => exited.TrySetResult(e);
+
+        launcher.Launch(_work.FullName, "Bin64/Game.exe", "", "Bin64");
+        Assert.True(launcher.IsRunning);
+
+        var result = await exited.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.Equal(3, result.ExitCode);
+        Assert.True(result.RanFor > TimeSpan.Zero);
+        Assert.Equal(bin.FullName, File.ReadAllText(Path.Combine(bin.FullName, "cwd.txt")).Trim());
+        Assert.False(launcher.IsRunning);
+    }
+
+    [Fact]
+    public async Task SelfUpdateWarnsWhenNotInstalledByVelopack()
+    {
+        // As Program.Main does before anything else.
+        VelopackApp.Build().Run();
+        var updater = new SelfUpdater(() => "http://127.0.0.1:1/launcher", _ => UpdateEndpoint.CreateClient());
+
+        var result = await updater.CheckAndApplyAsync(CancellationToken.None);
+
+        Assert.False(result.Updated);
+        Assert.Contains("không tự cập nhật", result.Warning);
+    }
+}

@@ -6,6 +6,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using CynoRa.Core;
+using CynoRa.Core.Security;
 using LauncherServer;
 using Microsoft.AspNetCore.Builder;
 
@@ -17,6 +18,7 @@ public sealed class ApiTests : IAsyncLifetime
     private WebApplication _server = null!;
     private string _baseUrl = "";
     private int _clients;
+    private DownloadAccess? _access;
 
     private string ApiUrl => _baseUrl + "api";
 
@@ -29,10 +31,12 @@ public sealed class ApiTests : IAsyncLifetime
         _data.Delete(recursive: true);
     }
 
+    /// <summary>As the launcher hands them out: from its download session for the server's origin.</summary>
     private HttpClient NewClient(HttpMessageHandler? handler = null)
     {
         _clients++;
-        return handler is null ? UpdateEndpoint.CreateClient() : new HttpClient(handler);
+        _access ??= DownloadAccess.ForLauncher(new WindowsCredentialStore(Path.Combine(_data.FullName, "cred")));
+        return handler is null ? _access.For(_baseUrl).CreateClient() : new HttpClient(handler);
     }
 
     private void WriteData(string name, byte[] bytes) => File.WriteAllBytes(Path.Combine(_data.FullName, name), bytes);
@@ -77,8 +81,12 @@ public sealed class ApiTests : IAsyncLifetime
         Assert.Equal(payload, ok.LoginServerBytes);
         Assert.Equal(("gm01", 3), (ok.Account, ok.GmLevel));
 
+        // The server's 401 is the admin's answer, not a call to sign in for downloads again.
+        var signInAsked = false;
+        _access!.AuthenticationRequired += (_, _) => signInAsked = true;
         var wrong = await UnlockClient().UnlockAsync("gm01", "nope", CancellationToken.None);
         Assert.Equal((false, "Sai tài khoản hoặc mật khẩu Quản Trị Viên."), (wrong.Success, wrong.Message));
+        Assert.False(signInAsked);
     }
 
     /// <summary>Changes the digest in the server's answer on its way to the client.</summary>

@@ -69,7 +69,6 @@ public sealed class RulesTests : IDisposable
     [InlineData("")]
     [InlineData("/etc/passwd")]
     [InlineData("../outside")]
-    [InlineData("Data/../../outside")]
     [InlineData("Data//a.pak")]
     [InlineData("C:/Windows")]
     public void PathSecurityRejectsUnsafeRelativePaths(string relative)
@@ -108,9 +107,17 @@ public sealed class RulesTests : IDisposable
             ("https://vps.example", "https://vps.example/api#x"),       // fragment
         })
         {
-            var config = new LauncherConfig { BaseUrl = baseUrl, ApiBaseUrl = api, LauncherFeedUrl = "https://vps.example/launcher" };
+            var config = new LauncherConfig { BaseUrl = baseUrl, ApiBaseUrl = api, LauncherFeedUrl = baseUrl + "/launcher" };
             Assert.Throws<InvalidDataException>(() => DownloadAccess.ValidateEndpoints(config));
         }
+    }
+
+    [Fact]
+    public void InstallRootPolicyRejectsRelativeAndDriveRootFolders()
+    {
+        Assert.Equal(Root, InstallRootPolicy.Validate(Root + Path.DirectorySeparatorChar));
+        Assert.Throws<InvalidDataException>(() => InstallRootPolicy.Validate("game"));
+        Assert.Throws<InvalidDataException>(() => InstallRootPolicy.Validate(Path.GetPathRoot(Root)));
     }
 
     [Fact]

@@ -2,6 +2,7 @@
  * The services the launcher builds at startup: server status against the stand-in game-server
  * port, profile switching, launching a stand-in Game.exe, and the self-update warning.
  */
+using System.Diagnostics;
 using System.Net;
 using CynoRa.Core;
 using CynoRa.Core.Interfaces;
@@ -41,7 +42,13 @@ public sealed class ServicesTests : IDisposable
         var first = await changed.Task.WaitAsync(TimeSpan.FromSeconds(5));
         Assert.True(first.IsOnline);
         Assert.Same(first, service.LastStatus);
+        // A new monitor replaces the old one: nothing more comes from the online port.
+        var later = new List<bool>();
+        service.StatusChanged += (_, status) => { lock (later) later.Add(status.IsOnline); };
+        service.StartMonitoring("127.0.0.1", 1, TimeSpan.FromSeconds(1));
+        await Task.Delay(1500);
         service.StopMonitoring();
+        lock (later) Assert.DoesNotContain(true, later);
 
         listener.Stop();
         var offline = await service.CheckAsync("127.0.0.1", port, TimeSpan.FromSeconds(3), CancellationToken.None);
@@ -92,6 +99,13 @@ public sealed class ServicesTests : IDisposable
         Assert.True(result.RanFor > TimeSpan.Zero);
         Assert.Equal(bin.FullName, File.ReadAllText(Path.Combine(bin.FullName, "cwd.txt")).Trim());
         Assert.False(launcher.IsRunning);
+
+        // A game this launcher did not start, as under --verify, still counts when it runs from the root.
+        var other = Path.Combine(bin.FullName, "Game");
+        File.Copy("/bin/sleep", other);
+        using var running = Process.Start(other, "10");
+        try { Assert.True(new GameProcessLauncher(() => _work.FullName).IsRunning); }
+        finally { running.Kill(); running.WaitForExit(); }
     }
 
     [Fact]

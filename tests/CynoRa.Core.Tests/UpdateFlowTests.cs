@@ -4,12 +4,14 @@
  */
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.Json.Nodes;
 using CynoRa.Core;
 using CynoRa.Core.Models;
 using CynoRa.Core.Security;
 using CynoRa.Core.Services;
 using LauncherServer;
 using Microsoft.AspNetCore.Builder;
+using ZstdSharp;
 
 namespace CynoRa.Core.Tests;
 
@@ -28,6 +30,7 @@ public sealed class UpdateFlowTests : IAsyncLifetime
         WriteGameFile("Data/a.pak", new string('a', 200_000));
         WriteGameFile("Data/old.pak", "dropped later");
         WriteGameFile("AxpUpdate.ini", "ServerIP=0.0.0.0\n");
+        WriteGameFile("Patch/loginserver.txt", "the launcher writes this one");
         (_server, _baseUrl) = await LauncherServerHost.StartAsync(new ServerOptions(0, Data, Game, "1.0.0"));
     }
 
@@ -72,6 +75,7 @@ public sealed class UpdateFlowTests : IAsyncLifetime
         Assert.Equal(("1.0.0", 4, 0, 0), (first.Manifest.Version, first.Downloaded, first.Skipped, first.Deleted));
         Assert.Equal("game v1", File.ReadAllText(Installed("Bin64/Game.exe")));
         Assert.Equal(new string('a', 200_000), File.ReadAllText(Installed("Data/a.pak")));
+        Assert.False(File.Exists(Installed("Patch/loginserver.txt")));
         Assert.Equal("1.0.0", LocalFileSync.ReadInstalled(Root)!.Version);
         Assert.False(File.Exists(Installed(".launcher/pending")));
         Assert.Equal(InstallFolderKind.Managed, InstallFolder.Inspect(Root).Kind);
@@ -134,17 +138,31 @@ public sealed class UpdateFlowTests : IAsyncLifetime
     [Fact]
     public async Task BlobNotMatchingItsHashIsRejected()
     {
-        var live = System.Text.Json.JsonDocument.Parse(File.ReadAllText(Path.Combine(Data, "releases/1.0.0/manifest.json")));
-        var url = live.RootElement.GetProperty("files").EnumerateArray()
-            .Single(f => f.GetProperty("path").GetString() == "Data/a.pak").GetProperty("url").GetString()!;
-        var blob = File.ReadAllBytes(Path.Combine(Data, url));
-        blob[^5] ^= 0xFF;
-        File.WriteAllBytes(Path.Combine(Data, url), blob);
+        // Game.exe's blob unpacks right but is not the one its compressed hash names; a.pak's and
+        // old.pak's, listed without one, are sound zstd of other content and no zstd at all.
+        var manifestPath = Path.Combine(Data, "releases/1.0.0/manifest.json");
+        var manifest = JsonNode.Parse(File.ReadAllText(manifestPath))!;
+        void Damage(string path, Func<byte[], byte[]> change, bool keepCompressedHash = false)
+        {
+            var entry = manifest["files"]!.AsArray().Single(f => (string?)f!["path"] == path)!.AsObject();
+            var blobPath = Path.Combine(Data, (string)entry["url"]!);
+            var blob = change(File.ReadAllBytes(blobPath));
+            File.WriteAllBytes(blobPath, blob);
+            entry["csize"] = blob.Length;
+            if (!keepCompressedHash) entry.Remove("compressedSha256");
+        }
+        var zstd = new Compressor();
+        Damage("Bin64/Game.exe", _ => [.. zstd.Wrap("game "u8), .. zstd.Wrap("v1"u8)], keepCompressedHash: true);
+        Damage("Data/a.pak", _ => zstd.Wrap(Encoding.UTF8.GetBytes(new string('b', 200_000))).ToArray());
+        Damage("Data/old.pak", blob => { blob[0] ^= 0xFF; return blob; });
+        File.WriteAllText(manifestPath, manifest.ToJsonString());
 
         await Assert.ThrowsAsync<InvalidDataException>(() => VerifyAsync());
 
-        Assert.False(File.Exists(Installed("Data/a.pak")));
-        Assert.True(File.Exists(Installed(".launcher/pending")));
+        foreach (var path in new[] { "Bin64/Game.exe", "Data/a.pak", "Data/old.pak" })
+            Assert.False(File.Exists(Installed(path)), path);
+        // Nothing is left in the temp folder for the next run to resume from.
+        Assert.Empty(Directory.GetFiles(Installed(".launcher/tmp")));
         Assert.Equal(InstallFolderKind.Interrupted, InstallFolder.Inspect(Root).Kind);
     }
 

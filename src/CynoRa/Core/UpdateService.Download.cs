@@ -43,6 +43,12 @@ public sealed partial class UpdateService
             _fileSync.PlaceFile(installRoot, entry.Path, plain);
             File.Delete(compressed);
         }
+        catch (ZstdException ex)
+        {
+            File.Delete(plain);
+            File.Delete(compressed);
+            throw new InvalidDataException($"File nén {entry.Path} không giải nén được.", ex);
+        }
         catch (IOException ex) when (FileBlockedBySecurityException.IsVirusBlock(ex))
         {
             throw Blocked(entry, plain, compressed, ex);

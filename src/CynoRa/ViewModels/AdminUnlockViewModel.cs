@@ -18,14 +18,12 @@ public sealed class AdminUnlockViewModel : ViewModelBase
     private bool _isBusy;
     private bool _isUnlocked;
     private bool _stagingAvailable;
-    private string _stagingVersion = "";
 
     public string Account { get => _account; set => SetProperty(ref _account, value); }
     public string StatusText { get => _statusText; set => SetProperty(ref _statusText, value); }
     public bool IsBusy { get => _isBusy; private set => SetProperty(ref _isBusy, value); }
     public bool IsUnlocked { get => _isUnlocked; private set => SetProperty(ref _isUnlocked, value); }
     public bool StagingAvailable { get => _stagingAvailable; private set => SetProperty(ref _stagingAvailable, value); }
-    public string StagingVersion { get => _stagingVersion; private set => SetProperty(ref _stagingVersion, value); }
 
     public RelayCommand LockCommand { get; }
     public RelayCommand StagingUpdateCommand { get; }
@@ -61,7 +59,6 @@ public sealed class AdminUnlockViewModel : ViewModelBase
             {
                 IsUnlocked = true;
                 StagingAvailable = result.StagingAvailable;
-                StagingVersion = result.StagingVersion;
                 // Raised last: the handler takes the login-server bytes and zeroes the result's copy.
                 Unlocked?.Invoke(this, result);
             }
@@ -83,7 +80,6 @@ public sealed class AdminUnlockViewModel : ViewModelBase
     {
         IsUnlocked = false;
         StagingAvailable = false;
-        StagingVersion = "";
         StatusText = "Đã khóa chế độ Admin.";
     }
 }

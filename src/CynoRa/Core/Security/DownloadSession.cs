@@ -45,7 +45,7 @@ public sealed class DownloadSession
                     Convert.ToBase64String(Encoding.UTF8.GetBytes($"{credential.Username}:{credential.Password}")));
             }
             var response = await base.SendAsync(request, ct);
-            if (response.StatusCode is HttpStatusCode.Unauthorized or HttpStatusCode.Forbidden)
+            if (session._requireCredentials && response.StatusCode is HttpStatusCode.Unauthorized or HttpStatusCode.Forbidden)
                 session.AuthenticationRequired?.Invoke(session, EventArgs.Empty);
             return response;
         }

@@ -36,7 +36,7 @@ internal static class Program
             // default path.
             var root = args.Length > 1
                 ? args[1]
-                : LauncherConfig.LoadPersistent().InstallRoot ?? InstallRootPolicy.DefaultPath;
+                : LauncherConfig.LoadPersistent().InstallRoot is { Length: > 0 } saved ? saved : InstallRootPolicy.DefaultPath;
             try
             {
                 // Blocks Main until the check ends. GetResult rethrows the original exception

@@ -1,6 +1,6 @@
 /*
  * The services the launcher builds at startup: server status against the stand-in game-server
- * port, profile switching, launching a stand-in Game.exe, and the self-update warning.
+ * port, profile switching and the settings panel's save, launching a stand-in Game.exe, and the self-update warning.
  */
 using System.Diagnostics;
 using System.Net;
@@ -8,6 +8,7 @@ using CynoRa.Core;
 using CynoRa.Core.Interfaces;
 using CynoRa.Core.Models;
 using CynoRa.Core.Services;
+using CynoRa.ViewModels;
 using LauncherServer;
 using Velopack;
 
@@ -56,7 +57,7 @@ public sealed class ServicesTests : IDisposable
     }
 
     [Fact]
-    public void SwitchProfileAppliesSavesAndRaisesEvent()
+    public void SwitchOrActiveEditAppliesSavesAndRaisesEvent()
     {
         LauncherConfig.CustomConfigPath = Path.Combine(_work.FullName, "launcher.config.json");
         try
@@ -73,6 +74,52 @@ public sealed class ServicesTests : IDisposable
             Assert.Equal((raised!.BaseUrl, raised.ServerHost), (config.BaseUrl, config.ServerHost));
             var saved = LauncherConfig.Load(LauncherConfig.CustomConfigPath);
             Assert.Equal(("vps", raised.ApiBaseUrl), (saved.ActiveProfileId, saved.ApiBaseUrl));
+
+            // Editing an inactive profile announces nothing; editing the active one moves the config.
+            raised = null;
+            manager.UpdateProfile(manager.Profiles[0]);
+            Assert.Null(raised);
+            var edited = EnvironmentProfile.CreateVpsPreset("127.0.0.1");
+            edited.ServerPort = 6000;
+            manager.UpdateProfile(edited);
+            Assert.Same(edited, raised);
+            Assert.Equal(("127.0.0.1", 6000), (config.ServerHost, config.ServerPort));
+        }
+        finally
+        {
+            LauncherConfig.CustomConfigPath = null;
+        }
+    }
+
+    [Fact]
+    public void SettingsSaveRejectsEndpointsTheStartRejectsAndMovesTheActiveProfile()
+    {
+        LauncherConfig.CustomConfigPath = Path.Combine(_work.FullName, "launcher.config.json");
+        try
+        {
+            var config = new LauncherConfig { InstallRoot = Path.Combine(_work.FullName, "Game") };
+            var manager = new EnvironmentManager(config);
+            EnvironmentProfile? raised = null;
+            manager.ActiveProfileChanged += (_, profile) => raised = profile;
+            string? toast = null;
+            var settings = new SettingsViewModel(manager, config, () => Task.CompletedTask, text => toast = text);
+
+            settings.BaseUrl = "localhost:8080";
+            settings.SaveCommand.Execute(null);
+            Assert.StartsWith("URL tải cần HTTPS", settings.StatusMessage);
+            settings.BaseUrl = "https://other.example";
+            settings.SaveCommand.Execute(null);
+            Assert.Contains("không cùng origin", settings.StatusMessage);
+            Assert.Equal((EnvironmentProfile.LocalDev.BaseUrl, EnvironmentProfile.LocalDev.BaseUrl),
+                (manager.ActiveProfile.BaseUrl, config.BaseUrl));
+            Assert.False(File.Exists(LauncherConfig.CustomConfigPath));
+
+            settings.BaseUrl = EnvironmentProfile.LocalDev.BaseUrl;
+            settings.ServerPort = 6000;
+            settings.SaveCommand.Execute(null);
+            Assert.Equal(("", "Đã lưu cài đặt."), (settings.StatusMessage, toast));
+            Assert.Equal(6000, raised!.ServerPort);
+            Assert.Equal(6000, LauncherConfig.Load(LauncherConfig.CustomConfigPath).ServerPort);
         }
         finally
         {

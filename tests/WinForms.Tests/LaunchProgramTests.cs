@@ -34,8 +34,9 @@ namespace WinForms.Tests
 				Assert.False(File.Exists(Path.Combine(dir, "__data.txt")));
 				Assert.False(File.Exists(Path.Combine(dir, "sct.common.dlx")));
 				Assert.False(File.Exists(Path.Combine(dir, "sct.common.dll")));
+				// Mako runs on after Launch has closed: wait for its line, not for its file.
 				string log = Path.Combine(dir, "Mako.log");
-				for (int i = 0; i < 100 && !File.Exists(log); i++)
+				for (int i = 0; i < 100 && !(File.Exists(log) && File.ReadAllText(log).Contains("started")); i++)
 					Thread.Sleep(100);
 				Assert.Contains("started", File.ReadAllText(log));
 			}

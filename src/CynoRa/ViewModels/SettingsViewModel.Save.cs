@@ -1,9 +1,12 @@
 /*
- * Saves the settings panel. The install folder is checked first, so a rejected folder changes
- * nothing and its reason stays in the panel. The edited endpoints go into the selected profile,
- * which becomes the active one when it is not already; the install folder and the offline flag go
- * into the config, which is saved. The launcher keeps its install folder until it is opened again.
+ * Saves the settings panel. The install folder and the endpoints are checked first, so a rejected
+ * value changes nothing and its reason stays in the panel. The edited endpoints go into the
+ * selected profile, which becomes the active one when it is not already; the install folder and
+ * the offline flag go into the config, which is saved. The launcher keeps its install folder until
+ * it is opened again.
  */
+using CynoRa.Core;
+using CynoRa.Core.Security;
 
 namespace CynoRa.ViewModels;
 
@@ -14,12 +17,17 @@ public sealed partial class SettingsViewModel
         try
         {
             var installRoot = ValidateGameInstallRoot(InstallRoot);
+            // An empty feed URL is stored as none, so ApplyProfile derives it from BaseUrl, on
+            // BaseUrl's origin; the endpoints pass the start's rules before anything is written.
+            var baseUrl = DownloadOrigin.Validate(BaseUrl.Trim()).OriginalString;
+            var feedUrl = string.IsNullOrWhiteSpace(LauncherFeedUrl) ? null : LauncherFeedUrl.Trim();
+            DownloadAccess.ValidateEndpoints(new LauncherConfig
+                { BaseUrl = baseUrl, ApiBaseUrl = ApiBaseUrl.Trim(), LauncherFeedUrl = feedUrl ?? baseUrl });
 
             var profile = SelectedProfile ?? _envManager.ActiveProfile;
-            profile.BaseUrl = BaseUrl.Trim();
+            profile.BaseUrl = baseUrl;
             profile.ApiBaseUrl = ApiBaseUrl.Trim();
-            // An empty feed URL is stored as none, so ApplyProfile derives it from BaseUrl.
-            profile.LauncherFeedUrl = string.IsNullOrWhiteSpace(LauncherFeedUrl) ? null : LauncherFeedUrl.Trim();
+            profile.LauncherFeedUrl = feedUrl;
             profile.ServerHost = ServerHost.Trim();
             profile.ServerPort = ServerPort;
             _envManager.UpdateProfile(profile);

@@ -1,7 +1,8 @@
 /*
  * Serves the config's server profiles and the active one, chosen by ActiveProfileId. Switching
  * applies the profile's endpoints to the config, saves it and raises ActiveProfileChanged; edits
- * and additions change the config's own list and are saved at once.
+ * and additions change the config's own list and are saved at once, and an edit of the active
+ * profile raises ActiveProfileChanged as a switch does.
  */
 using CynoRa.Core.Interfaces;
 using CynoRa.Core.Models;
@@ -37,7 +38,7 @@ public sealed class EnvironmentManager : IEnvironmentManager
     }
 
     /// <summary>
-    /// Replaces the profile with the same Id; the active one is applied to the config again.
+    /// Replaces the profile with the same Id; the active one is applied to the config again and announced.
     /// </summary>
     public void UpdateProfile(EnvironmentProfile updated)
     {
@@ -45,9 +46,12 @@ public sealed class EnvironmentManager : IEnvironmentManager
         if (index < 0)
             throw new ArgumentException($"Không có môi trường '{updated.Id}'.", nameof(updated));
         _config.Profiles[index] = updated;
-        if (updated.Id == _config.ActiveProfileId)
+        bool active = updated.Id == _config.ActiveProfileId;
+        if (active)
             _config.ApplyProfile(updated);
         _config.SavePersistent();
+        if (active)
+            ActiveProfileChanged?.Invoke(this, updated);
     }
 
     public void AddProfile(EnvironmentProfile newProfile)

@@ -178,6 +178,10 @@ public sealed class RulesTests : IDisposable
             Assert.Equal(2, LauncherConfig.Load(LauncherConfig.CustomConfigPath).Profiles.Count);
             File.WriteAllText(LauncherConfig.CustomConfigPath, "{broken");
             Assert.Equal(EnvironmentProfile.DefaultId, LauncherConfig.Load(LauncherConfig.CustomConfigPath).ActiveProfileId);
+
+            // A folder that cannot be created, access denied (as /sys refuses even root), gives defaults.
+            LauncherConfig.CustomConfigPath = "/sys/cynora/launcher.config.json";
+            Assert.Equal(EnvironmentProfile.DefaultId, LauncherConfig.LoadPersistent().ActiveProfileId);
         }
         finally
         {

@@ -1,6 +1,7 @@
 /*
  * The services the launcher builds at startup: server status against the stand-in game-server
- * port, profile switching and the settings panel's save, launching a stand-in Game.exe, and the self-update warning.
+ * port, profile switching and the settings panel's save, launching a stand-in Game.exe, the self-update warning
+ * and the startup log.
  */
 using System.Diagnostics;
 using System.Net;
@@ -166,5 +167,23 @@ public sealed class ServicesTests : IDisposable
 
         Assert.False(result.Updated);
         Assert.Contains("không tự cập nhật", result.Warning);
+    }
+
+    [Fact]
+    public void StartupLogRecordsStagesAndRedactsCredentialValues()
+    {
+        var diagnostics = new StartupDiagnostics(_work.FullName);
+
+        diagnostics.Info("persistent-config-loaded");
+        diagnostics.Failure("wpf-startup-failed", new HttpRequestException("401 Authorization: Bearer abc123 token=t0k from api"), "password=hunter2 sent");
+
+        var log = File.ReadAllText(diagnostics.LogPath);
+        Assert.Contains(" INFO session=", log);
+        Assert.Contains("stage=persistent-config-loaded", log);
+        Assert.Contains("stage=wpf-startup-failed", log);
+        Assert.Contains("401 Authorization=[redacted] token=[redacted] from api", log);
+        Assert.Contains("message=password=[redacted] sent", log);
+        Assert.DoesNotContain("abc123", log);
+        Assert.DoesNotContain("hunter2", log);
     }
 }

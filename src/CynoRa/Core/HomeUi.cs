@@ -261,8 +261,8 @@ public static class HomeUiParser
         RegexOptions.Compiled | RegexOptions.CultureInvariant);
 
     /// <summary>
-    /// Only the keys in ColorTokens are read, so unknown keys in the JSON are never looked at; 9 is
-    /// the length of '#' plus 8 digits.
+    /// Only the keys in ColorTokens are read, so unknown keys in the JSON are never looked at; 10 is
+    /// one more than '#' plus 8 digits, so a longer value fails the pattern instead of being cut.
     /// </summary>
     private static Dictionary<string, string>? Colors(JsonElement? colors)
     {
@@ -274,7 +274,7 @@ public static class HomeUiParser
         var result = new Dictionary<string, string>();
         foreach (var token in ColorTokens)
         {
-            if (Text(node, token, 9) is { } value && Color.IsMatch(value))
+            if (Text(node, token, 10) is { } value && Color.IsMatch(value))
             {
                 result[token] = value;
             }

@@ -94,7 +94,7 @@ public sealed class LauncherConfig
                 fresh.SavePersistent();
                 return fresh;
             }
-            catch (IOException)
+            catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
             {
                 // If the per-user folder cannot be created or written, the seed is read directly
                 // on each run; Load returns defaults if the seed is missing too.

@@ -95,9 +95,10 @@ public sealed class StartupDiagnostics
 
     /// <summary>
     /// Matches a keyword, a colon or equals sign, and the value up to whitespace: "Token: abc123"
-    /// becomes "Token=[redacted]", keeping the keyword's case but normalizing the separator.
+    /// becomes "Token=[redacted]", keeping the keyword's case but normalizing the separator. After
+    /// authorization the value is a scheme word, a space and the credential, and both are redacted.
     /// </summary>
     private static readonly Regex SensitiveValue = new(
-        @"(?i)\b(password|credential|authorization|token)\s*[:=]\s*[^\s\r\n]+",
+        @"(?i)\b(password|credential|authorization|token)\s*[:=]\s*(?:(?<=authorization\s*[:=]\s*)[\w-]+[ \t]+)?[^\s\r\n]+",
         RegexOptions.Compiled | RegexOptions.CultureInvariant);
 }

@@ -311,7 +311,7 @@ public sealed partial class UpdateService : IUpdateService
         {
             // Leftovers that can't be removed are ignored, because the update itself has already
             // been applied.
-            try { Directory.Delete(temp, recursive: true); } catch (IOException) { }
+            try { Directory.Delete(temp, recursive: true); } catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { }
         }
 
         return new UpdateResult

@@ -31,23 +31,22 @@ namespace P10PCUpdate
 			try
 			{
 				// The path is built from the application's base directory, so it does not depend
-				// on the current working directory.
-				SevenZipCompressor.SetLibraryPath(AppDomain.CurrentDomain.BaseDirectory + "libs\\7z.dll");
+				// on the current working directory; a 4-byte pointer means a 32-bit process, which
+				// needs the 32-bit DLL.
+				SevenZipCompressor.SetLibraryPath(AppDomain.CurrentDomain.BaseDirectory + (IntPtr.Size == 4 ? "libs\\7z.dll" : "libs\\7z64.dll"));
 				SevenZip.SevenZipCompressor zip = new SevenZip.SevenZipCompressor();
 				zip.Compressing += new EventHandler<ProgressEventArgs>(compressingCall);
 				zip.CompressionLevel = CompressionLevel.Normal;
 				zip.ArchiveFormat = OutArchiveFormat.Zip;
 				
-				// A path with no backslash makes Substring throw, which ends as UnKnown.
-				int index_item = objectPathName.LastIndexOf('\\');
-				string parentDir = objectPathName.Substring(0, index_item);
+				// Relative paths and either slash resolve to a full path, so each has a folder part.
+				string parentDir = Path.GetDirectoryName(Path.GetFullPath(objectPathName));
 				if (!Directory.Exists(objectPathName) && !File.Exists(objectPathName))
 				{
 					return CompressResults.SourceObjectNotExist;
 				}
 				
-				index_item = objectZipPathName.LastIndexOf('\\');
-				string firstPathPart = objectZipPathName.Substring(0, index_item);
+				string firstPathPart = Path.GetDirectoryName(Path.GetFullPath(objectZipPathName));
 				// An old archive is deleted only when its folder already existed, because a newly
 				// created folder cannot hold it.
 				if (!Directory.Exists(firstPathPart))
@@ -71,9 +70,13 @@ namespace P10PCUpdate
 						zip.CompressDirectory(objectPathName, objectZipPathName, strPassword);
 					}
 				}
-				else
+				else if (string.IsNullOrEmpty(strPassword))
 				{
 					zip.CompressFiles(objectZipPathName, objectPathName);
+				}
+				else
+				{
+					zip.CompressFilesEncrypted(objectZipPathName, strPassword, objectPathName);
 				}
 				
 				return CompressResults.Success;
@@ -97,14 +100,14 @@ namespace P10PCUpdate
 			try
 			{
 				// A 4-byte pointer means a 32-bit process, which needs the 32-bit DLL. These paths
-				// are relative to the current working directory.
+				// are built from the application's base directory, as in Compress7zZip.
 				if (IntPtr.Size == 4)
 				{
-					SevenZipCompressor.SetLibraryPath("libs\\7z.dll");
+					SevenZipCompressor.SetLibraryPath(AppDomain.CurrentDomain.BaseDirectory + "libs\\7z.dll");
 				}
 				else
 				{
-					SevenZipCompressor.SetLibraryPath("libs\\7z64.dll");
+					SevenZipCompressor.SetLibraryPath(AppDomain.CurrentDomain.BaseDirectory + "libs\\7z64.dll");
 				}
 				
 				if (!File.Exists(zipFilePathName))
@@ -133,8 +136,14 @@ namespace P10PCUpdate
 				// Progress events are raised while ExtractArchive runs, so the handler must be
 				// attached before that call.
 				zipExt.Extracting += new EventHandler<ProgressEventArgs>(extractingCall);
-				zipExt.ExtractArchive(unCompressDir);
-				zipExt.Dispose();
+				try
+				{
+					zipExt.ExtractArchive(unCompressDir);
+				}
+				finally
+				{
+					zipExt.Dispose();
+				}
 				return CompressResults.Success;
 			}
 			catch (Exception)
@@ -155,7 +164,7 @@ namespace P10PCUpdate
 				if (File.Exists(fileName))
 				{
 					byte[] retVal = null;
-					using (FileStream file = new FileStream(fileName, FileMode.Open))
+					using (FileStream file = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 					{
 						MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
 						retVal = md5.ComputeHash(file);

@@ -30,7 +30,7 @@ namespace P10PCUpdate
                 if (File.Exists(fileName))
                 {
                     byte[] data = null;
-                    using (FileStream file = new FileStream(fileName, FileMode.Open))
+                    using (FileStream file = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                     {
                         MD5 md5 = new MD5CryptoServiceProvider();
                         data = md5.ComputeHash(file);
@@ -82,6 +82,10 @@ namespace P10PCUpdate
                     {
                         File.SetAttributes(filePath, attributes & ~FileAttributes.ReadOnly);
                         File.Delete(filePath);
+                    }
+                    else
+                    {
+                        throw;
                     }
                 }
             }
@@ -264,7 +268,7 @@ namespace P10PCUpdate
 
             using (var rm = new RijndaelManaged())
             {
-                rm.IV = !string.IsNullOrEmpty(iv) ? Encoding.UTF8.GetBytes(iv) : Encoding.UTF8.GetBytes(key.Substring(0, 16));
+                rm.IV = !string.IsNullOrEmpty(iv) ? ivArray : Encoding.UTF8.GetBytes(key.Substring(0, 16));
                 rm.Key = keyArray;
                 rm.Mode = CipherMode.CBC;
                 rm.Padding = PaddingMode.PKCS7;
@@ -291,7 +295,7 @@ namespace P10PCUpdate
             using (var aes = Aes.Create())
             {
                 aes.Key = keyArray;
-                aes.IV = ivArray;
+                aes.IV = !string.IsNullOrEmpty(iv) ? ivArray : Encoding.UTF8.GetBytes(key.Substring(0, 16));
 
                 aes.Mode = CipherMode.CBC;
                 aes.Padding = PaddingMode.PKCS7;
@@ -339,8 +343,9 @@ namespace P10PCUpdate
             string version = string.Empty;
             string architecture = string.Empty;
 
-            ManagementObjectSearcher win32OsInfo = new ManagementObjectSearcher("SELECT Caption,Version,OSArchitecture FROM Win32_OperatingSystem");
-            foreach (ManagementObject managementObject in win32OsInfo.Get())
+            using (ManagementObjectSearcher win32OsInfo = new ManagementObjectSearcher("SELECT Caption,Version,OSArchitecture FROM Win32_OperatingSystem"))
+            using (ManagementObjectCollection results = win32OsInfo.Get())
+            foreach (ManagementObject managementObject in results)
             {
                 caption = managementObject["Caption"].ToString();
                 version = managementObject["Version"]?.ToString();
@@ -389,10 +394,11 @@ namespace P10PCUpdate
         public static string GetCpuProcessorId()
         {
             string cpuId = string.Empty;
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT ProcessorId FROM Win32_Processor");
-            foreach (ManagementObject mo in searcher.Get())
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT ProcessorId FROM Win32_Processor"))
+            using (ManagementObjectCollection results = searcher.Get())
+            foreach (ManagementObject mo in results)
             {
-                cpuId=mo["ProcessorId"].ToString();
+                cpuId=mo["ProcessorId"]?.ToString() ?? string.Empty;
             }
             return cpuId;
         }

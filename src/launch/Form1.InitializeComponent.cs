@@ -32,14 +32,16 @@ namespace Launch
 				{
 					File.SetAttributes(file.FullName, FileAttributes.Normal);
 					// Remove(0, 2) strips the prefix, so __Mako.exe targets Mako.exe. Attributes
-					// are reset first so that a read-only target can still be deleted.
+					// are reset first so that a read-only target can still be overwritten.
 					if(File.Exists(file.Name.Remove(0, 2))) {
 						File.SetAttributes(file.Name.Remove(0, 2), FileAttributes.Normal);
-						File.Delete(file.Name.Remove(0, 2));
 					}
-					// A failed move is ignored so the remaining staged files are still processed.
+					// The staged file is copied over the target before it is removed, so a failed
+					// copy leaves the target as it was; it is ignored so the remaining staged files
+					// are still processed.
 					try {
-						File.Move(file.Name, file.Name.Remove(0, 2));
+						File.Copy(file.Name, file.Name.Remove(0, 2), true);
+						File.Delete(file.Name);
 					} catch (Exception) {}
 				}
 				if(File.Exists("sct.common.dlx")) {

@@ -26,7 +26,7 @@ namespace DevilLink2.Loading
         private Image loadingArt;
         private int fullFrame = -1;
 
-        // R4 Loading Art Refinement Energy Clip.
+        // Size of the energy clip inside the bar's slot.
         private const float EnergyWidth = 280.48f;
         private const float EnergyHeight = 30.14f;
 
@@ -88,7 +88,7 @@ namespace DevilLink2.Loading
         /// Before the first render, the full 0.9 s is reported as remaining, so captions keep
         /// saying the intro is still running.
         /// </summary>
-        public float IntroRemaining => firstRenderAt < 0d ? 0.9f :
+        public float IntroRemaining => firstRenderAt < 0d ? (float)MinimumIntroSeconds :
             Mathf.Max(0f, (float)(introDeadline - Time.realtimeSinceStartupAsDouble));
 
         [Conditional("UNITY_EDITOR")]
@@ -380,12 +380,11 @@ namespace DevilLink2.Loading
             {
                 float elapsed = firstRenderAt < 0d ? 0f :
                     Mathf.Clamp01((float)((Time.realtimeSinceStartupAsDouble - firstRenderAt) / MinimumIntroSeconds));
-                float firstSegment = 0f;
                 // After Close, the bar fills with intro time, so it reaches full no sooner than
                 // 0.9 s after the first render. Before that it follows stage targets, or stays at
                 // zero without stages.
                 float interfaceMaximum = closeRequested ? Mathf.Max(target, elapsed)
-                    : stageBased ? target : firstSegment;
+                    : stageBased ? target : 0f;
                 // Never below what any view has already shown; fills at up to two bars per second.
                 shown = Mathf.Max(shown, sharedVisualFill);
                 shown = Mathf.MoveTowards(shown,

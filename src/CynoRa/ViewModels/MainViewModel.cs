@@ -542,11 +542,10 @@ public sealed partial class MainViewModel : ViewModelBase, IDisposable
         try
         {
             // Ghi lại loginserver admin đã xác minh ngay trước khi khởi động game.
-            var unlockedBytes = _adminLoginServerBytes;
             // Rewrites the admin file right before launch, so the unlocked list is in place even
             // if something replaced it after the unlock.
-            if (unlockedBytes is { Length: >= 96 })
-                WriteAdminLoginServerToPatch(_adminLoginServerBytes!);
+            if (_adminLoginServerBytes is { Length: >= 96 })
+                WriteAdminLoginServerToPatch(_adminLoginServerBytes);
             _processLauncher.Launch(_installRoot, launchExe, launchArgs, launchCwd);
             // Play is disabled once the process starts; OnGameExited triggers a new check that can
             // re-enable it.
@@ -653,16 +652,13 @@ public sealed partial class MainViewModel : ViewModelBase, IDisposable
             {
                 // Đọc/ghi bằng Latin1 để giữ nguyên từng byte của tệp.
                 string axp = File.ReadAllText(axpPath, System.Text.Encoding.Latin1);
-                // Same remote/local rule as above, applied again for the role label in Area0.
-                var env3 = profile ?? _envManager.ActiveProfile;
-                bool isVps3 = env3.Id == "vps" ||
-                             (!env3.ServerHost.Contains("127.0.0.1") && !env3.ServerHost.Equals("localhost", StringComparison.OrdinalIgnoreCase));
-                string role = isVps3 ? "VPS" : "Local";
+                // The same remote/local rule as above gives the role label in Area0.
+                string role = isVps ? "VPS" : "Local";
                 var values = new Dictionary<string, string>
                 {
-                    ["ServerIP"] = env3.ServerHost,
-                    ["ServerPort"] = env3.ServerPort.ToString(),
-                    ["Area0"] = $"{role}|{env3.ServerHost}|{env3.ServerPort}|10"
+                    ["ServerIP"] = env.ServerHost,
+                    ["ServerPort"] = env.ServerPort.ToString(),
+                    ["Area0"] = $"{role}|{env.ServerHost}|{env.ServerPort}|10"
                 };
                 foreach (var (key, value) in values)
                 {

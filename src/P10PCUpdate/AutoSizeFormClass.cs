@@ -66,8 +66,8 @@ namespace P10PCUpdate
 			
 			// For example, if the recorded width is 800 and the current width is 1200, wScale is
 			// 1.5, so Left 100 becomes 150 and Width 75 becomes 112 after truncation.
-			float wScale = (float)mForm.Width / (float)oldCtrl[0].Width; 
-			float hScale = (float)mForm.Height / (float)oldCtrl[0].Height; 
+			float wScale = (float)mForm.Width / oldCtrl[0].Width; 
+			float hScale = (float)mForm.Height / oldCtrl[0].Height; 
 			int Left, Top, Width, Height; 
 			// Starts at 1 to skip the form's entry, so the controls must still match the recorded
 			// ones in number and order.

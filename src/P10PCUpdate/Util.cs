@@ -150,11 +150,11 @@ namespace P10PCUpdate
                 return string.Empty;
             }
             string data = string.Empty;
-            using (FileStream fsSubversionURL = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (FileStream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
-                using (StreamReader srSubversionURL = new StreamReader(fsSubversionURL, System.Text.Encoding.UTF8))
+                using (StreamReader reader = new StreamReader(stream, System.Text.Encoding.UTF8))
                 {
-                    data = srSubversionURL.ReadToEnd();
+                    data = reader.ReadToEnd();
                 }
             }
             return data;

@@ -1,5 +1,5 @@
 /*
- * The rules the update jobs rest on: manifest validation, path and origin checks, install-folder
+ * The rules the update rests on: manifest validation, path and origin checks, install-folder
  * classification, glob matching and the persisted launcher config.
  */
 using System.Text;
